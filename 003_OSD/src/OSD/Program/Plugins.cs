@@ -193,7 +193,7 @@ namespace OSD.Program
                     String pluginclassname = n.SelectSingleNode("plugin_name").InnerText;
                     // The file path is rebuilt from the stored class name, so the name must match
                     // the DLL file stem.
-                    DownloadPlugin dp = GetPlugin(String.Format("{0}\\{1}.dll", PLUGIN_PATH, pluginclassname));
+                    DownloadPlugin dp = GetPlugin(Path.Combine(PLUGIN_PATH, pluginclassname + ".dll"));
                     if (dp != null)
                     {
                         pluginList.Add(dp);
@@ -306,7 +306,7 @@ namespace OSD.Program
 		/// <returns><code>true<code> on success</returns>
         public bool AddPluginByClassName(String className)
         {
-            String plugPath = PLUGIN_PATH + "\\" + className + ".dll";
+            String plugPath = Path.Combine(PLUGIN_PATH, className + ".dll");
             return AddPlugin(plugPath);
         }
 

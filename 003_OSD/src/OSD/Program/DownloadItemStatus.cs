@@ -1,0 +1,13 @@
+namespace OSD.Program
+{
+    public enum DownloadItemStatus
+    {
+        Queued,
+        Paused,
+        Downloading,
+        Downloaded,
+        Deleted,
+        Failed,
+        Waiting
+    }
+}
