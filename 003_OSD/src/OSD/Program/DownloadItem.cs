@@ -311,6 +311,8 @@ namespace OSD.Program
                     download.DownloadComplete += OnDownloadComplete; 
                     download.PositionChanged += OnPositionChanged; 
                     download.StatusChanged += OnDownloadStatusChanged;
+
+                    download.Start();
                 }
             }
             return this;
