@@ -53,7 +53,9 @@ namespace OSD.Tests
             window.Do(() => window.Add("http://rapidshare.com/files/203/waiting.bin"));
 
             window.WaitFor(() => window.Items[0].StatusText.Contains("Čekám"));
-            TestFolder.AnswerCaptcha(true);
+            // The main window's thread waits while the download's thread shows the picture code:
+            // under Mono both would use the one text caret at once.
+            window.Do(() => TestFolder.AnswerCaptcha(true));
             window.WaitFor(() => window.Items[0].Status == DownloadItemStatus.Downloaded);
             window.Close();
         }

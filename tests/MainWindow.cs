@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -8,25 +9,39 @@ using Xunit;
 namespace OSD.Tests
 {
     /// <summary>
-    /// FormMain as Main runs it, on its own STA thread with its message loop; the test acts on it
-    /// through Invoke.
+    /// FormMain as Main runs it, with its message loop on one STA thread that serves every window
+    /// in turn, as the program's one thread does; the test acts on it through Invoke.
     /// </summary>
     class MainWindow
     {
+        private static readonly BlockingCollection<Action> runs = new BlockingCollection<Action>();
         public FormMain Form;
-        private readonly Thread thread;
+        private readonly ManualResetEvent closed = new ManualResetEvent(false);
+
+        static MainWindow()
+        {
+            Thread thread = new Thread(delegate()
+            {
+                foreach (Action run in runs.GetConsumingEnumerable())
+                    run();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
 
         public MainWindow()
         {
+            // FormMain loads the active plugins itself, as at the program's start
+            Plugins.GetInstance().Clear();
             ManualResetEvent shown = new ManualResetEvent(false);
-            thread = new Thread(delegate()
+            runs.Add(delegate
             {
                 Form = new FormMain();
                 Form.Shown += delegate { shown.Set(); };
                 Application.Run(Form);
+                closed.Set();
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
             Assert.True(shown.WaitOne(30000));
         }
 
@@ -75,15 +90,13 @@ namespace OSD.Tests
         /// </summary>
         public void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 600 && !Do(condition); i++)
-                Thread.Sleep(100);
-            Assert.True(Do(condition));
+            TestFolder.WaitFor(() => Do(condition));
         }
 
         public void Close()
         {
             Do(Form.Close);
-            thread.Join();
+            closed.WaitOne();
         }
     }
 }

@@ -85,8 +85,25 @@ namespace OSD.Tests
             item.doDownload();
             if (whileRunning != null)
                 whileRunning();
-            Assert.True(done.WaitOne(60000));
+            Assert.True(done.WaitOne(60000), item.Status + ": " + item.StatusText);
             return result;
+        }
+
+        /// <summary>
+        /// Waits until a form of that class is shown, and returns it.
+        /// </summary>
+        public static Form WaitForForm(string className)
+        {
+            Form form = null;
+            WaitFor(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == className && f.Visible)) != null);
+            return form;
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
         }
 
         /// <summary>
@@ -95,17 +112,13 @@ namespace OSD.Tests
         /// </summary>
         public static void AnswerCaptcha(bool rightCode)
         {
-            Form form = null;
-            for (int i = 0; i < 300 && form == null; i++)
-            {
-                Thread.Sleep(100);
-                form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "FormCaptcha" && f.IsHandleCreated);
-            }
+            Form form = WaitForForm("FormCaptcha");
             form.Invoke((MethodInvoker)delegate
             {
                 form.Controls.OfType<TextBox>().Single().Text = rightCode ? Server.LastCode : "0000";
                 form.Controls.OfType<Button>().Single().PerformClick();
             });
+            WaitFor(() => !form.Visible);
         }
     }
 }

@@ -13,6 +13,7 @@ namespace OSD.PluginBase
     {
         private readonly CookieContainer cookieContainer = new CookieContainer();
         private readonly NameValueCollection queryString = new NameValueCollection();
+        private HttpWebRequest request;
         private HttpWebResponse response;
 
         public String Url;
@@ -57,8 +58,12 @@ namespace OSD.PluginBase
 
         public void Clear()
         {
+            // a request still waiting for its answer is aborted, so that it frees its connection
             if (response != null)
                 response.Close();
+            else if (request != null)
+                request.Abort();
+            request = null;
             response = null;
             Url = null;
             Method = MethodType.Get;
@@ -69,7 +74,7 @@ namespace OSD.PluginBase
 
         public void Send()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
+            request = (HttpWebRequest)WebRequest.Create(Url);
             request.CookieContainer = cookieContainer;
             request.Referer = Referer;
             if (AddRange > 0)

@@ -62,6 +62,11 @@ namespace OSD.Program
             AddButton("Nahoru", 250, 95, delegate { OnSelected(item => items.MoveUp(item)); });
             AddButton("Dolů", 330, 95, delegate { OnSelected(item => items.MoveDown(item)); });
             AddButton("Změnit odkaz", 410, 95, delegate { OnSelected(item => item.Url = textUrl.Text.Trim()); }).Width = 100;
+            AddButton("Pluginy...", 675, 95, delegate
+            {
+                using (FormPlugins formPlugins = new FormPlugins())
+                    formPlugins.ShowDialog(this);
+            });
             AddControl(labelInfo, "labelInfo", "", 10, 125, 740).ForeColor = Color.DarkRed;
 
             listView.SetBounds(10, 150, 740, 270);
