@@ -14,7 +14,7 @@ namespace OSD.Program
     {
         private readonly Plugins plugins;
         private readonly DownloadItems items;
-        private readonly ListView listView = new ListView();
+        private readonly ListView listView;
         private readonly TextBox textUrl = new TextBox();
         private readonly TextBox textPassword = new TextBox();
         private readonly TextBox textNewFilename = new TextBox();
@@ -69,22 +69,18 @@ namespace OSD.Program
             });
             AddControl(labelInfo, "labelInfo", "", 10, 125, 740).ForeColor = Color.DarkRed;
 
+            listView = Util.CreateRenderedList(flagRenderer, delegate(object item)
+            {
+                Download download = ((DownloadItem)item).Download;
+                return download == null ? DownloadStatus.Stopped : download.Status;
+            });
             listView.SetBounds(10, 150, 740, 270);
-            listView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            listView.Name = "listView";
-            listView.View = View.Details;
-            listView.FullRowSelect = true;
-            listView.HideSelection = false;
-            listView.MultiSelect = false;
             listView.Columns.Add("Odkaz", 280);
             listView.Columns.Add("Stav", 160);
             listView.Columns.Add("Velikost", 70);
             listView.Columns.Add("Staženo", 70);
             listView.Columns.Add("Rychlost", 70);
             listView.Columns.Add("", 70);
-            listView.OwnerDraw = true;
-            listView.DrawColumnHeader += delegate(object sender, DrawListViewColumnHeaderEventArgs e) { e.DrawDefault = true; };
-            listView.DrawSubItem += OnDrawSubItem;
             Controls.Add(listView);
 
             flagRenderer.Add(DownloadStatus.Inicializing, new Bitmap(SystemIcons.Question.ToBitmap(), 16, 16));
@@ -157,18 +153,6 @@ namespace OSD.Program
                 listView.Items[i].Selected = item == selected;
             }
             listView.EndUpdate();
-        }
-
-        private void OnDrawSubItem(object sender, DrawListViewSubItemEventArgs e)
-        {
-            Download download = ((DownloadItem)e.Item.Tag).Download;
-            if (e.ColumnIndex < listView.Columns.Count - 1)
-            {
-                e.DrawDefault = true;
-                return;
-            }
-            flagRenderer.Aspect = download == null ? DownloadStatus.Stopped : download.Status;
-            flagRenderer.Render(e.Graphics, e.Bounds);
         }
 
         private void OnAddClick(object sender, EventArgs e)

@@ -13,7 +13,7 @@ namespace OSD.Program
     /// </summary>
     public class FormPlugins : Form
     {
-        private readonly ListView listView = new ListView();
+        private readonly ListView listView;
         private readonly ImagesRenderer imagesRenderer = new ImagesRenderer();
         private readonly Image premiumImage = new Bitmap(SystemIcons.Shield.ToBitmap(), 16, 16);
         private readonly Image settingsImage = new Bitmap(SystemIcons.Application.ToBitmap(), 16, 16);
@@ -29,22 +29,14 @@ namespace OSD.Program
             ClientSize = new Size(640, 260);
             StartPosition = FormStartPosition.CenterParent;
 
+            listView = Util.CreateRenderedList(imagesRenderer, PluginImages);
             listView.SetBounds(10, 10, 620, 205);
-            listView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            listView.Name = "listView";
-            listView.View = View.Details;
             listView.CheckBoxes = true;
-            listView.FullRowSelect = true;
-            listView.MultiSelect = false;
-            listView.HideSelection = false;
             listView.Columns.Add("Název", 170);
             listView.Columns.Add("Autor", 110);
             listView.Columns.Add("E-mail", 140);
             listView.Columns.Add("Web", 140);
             listView.Columns.Add("", 45);
-            listView.OwnerDraw = true;
-            listView.DrawColumnHeader += delegate(object sender, DrawListViewColumnHeaderEventArgs e) { e.DrawDefault = true; };
-            listView.DrawSubItem += OnDrawSubItem;
             foreach (DownloadPlugin dp in Plugins.GetAvailablePlugins())
             {
                 ListViewItem row = new ListViewItem(new[] { dp.Name, dp.Author, dp.AuthorEMail, dp.PluginWeb, "" });
@@ -75,21 +67,15 @@ namespace OSD.Program
         /// <summary>
         /// The last column shows an image for a premium account and one for a settings dialog.
         /// </summary>
-        private void OnDrawSubItem(object sender, DrawListViewSubItemEventArgs e)
+        private object PluginImages(object plugin)
         {
-            DownloadPlugin dp = (DownloadPlugin)e.Item.Tag;
-            if (e.ColumnIndex < listView.Columns.Count - 1)
-            {
-                e.DrawDefault = true;
-                return;
-            }
+            DownloadPlugin dp = (DownloadPlugin)plugin;
             List<Image> images = new List<Image>();
             if (dp.HasPremiumAccount)
                 images.Add(premiumImage);
             if (dp.HasSettingDialog)
                 images.Add(settingsImage);
-            imagesRenderer.Aspect = images;
-            imagesRenderer.Render(e.Graphics, e.Bounds);
+            return images;
         }
 
         private void OnSettingsClick(object sender, EventArgs e)

@@ -1,5 +1,7 @@
+using System;
 using System.Windows.Forms;
 using System.Drawing;
+using BrightIdeasSoftware;
 
 namespace OSD.Program
 {
@@ -46,6 +48,34 @@ namespace OSD.Program
         else
           item.Font = new Font(SystemFonts.DialogFont.FontFamily, item.Font.Size, item.Font.Style);
       }
+    }
+
+    /// <summary>
+    /// A details list named "listView", one row selected at a time. Its last column is drawn by
+    /// the renderer from the aspect that aspectOf gives for the row's Tag; the others as usual.
+    /// </summary>
+    public static ListView CreateRenderedList(BaseRenderer renderer, Func<object, object> aspectOf)
+    {
+      ListView list = new ListView();
+      list.Name = "listView";
+      list.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+      list.View = View.Details;
+      list.FullRowSelect = true;
+      list.HideSelection = false;
+      list.MultiSelect = false;
+      list.OwnerDraw = true;
+      list.DrawColumnHeader += delegate(object sender, DrawListViewColumnHeaderEventArgs e) { e.DrawDefault = true; };
+      list.DrawSubItem += delegate(object sender, DrawListViewSubItemEventArgs e)
+      {
+        if (e.ColumnIndex < list.Columns.Count - 1)
+        {
+          e.DrawDefault = true;
+          return;
+        }
+        renderer.Aspect = aspectOf(e.Item.Tag);
+        renderer.Render(e.Graphics, e.Bounds);
+      };
+      return list;
     }
   }
 }
