@@ -34,6 +34,10 @@ namespace OSD.Tests
             Settings.getInstance().setString(Settings.getInstance().getPluginNodePath(premium.PluginClassName) + "/user", "uzivatel-" + encoded);
 
             AssertSaved(TestFolder.Serve("premium.bin"), TestFolder.Download("http://rapidshare.com/files/125/premium.bin"));
+
+            // a link that ends in ".html" saves the file under its own name
+            TestFolder.Serve("named.bin");
+            Assert.Equal(Path.Combine(TestFolder.Folder, "named.bin"), Assert.IsType<DownloadCompleteEventArgs>(TestFolder.Download("http://rapidshare.com/files/131/named.bin.html")).FileName);
         }
 
         [Fact]
@@ -41,6 +45,10 @@ namespace OSD.Tests
         {
             TestFolder.Enter();
             AssertSaved(TestFolder.Serve("free.bin"), TestFolder.Download("http://rapidshare.com/files/126/free.bin", () => TestFolder.AnswerCaptcha(true)));
+
+            // the download form of a link that ends in ".html" ends in it too; the file keeps its own name
+            TestFolder.Serve("namedfree.bin");
+            Assert.Equal(Path.Combine(TestFolder.Folder, "namedfree.bin"), Assert.IsType<DownloadCompleteEventArgs>(TestFolder.Download("http://rapidshare.com/files/132/namedfree.bin.html", () => TestFolder.AnswerCaptcha(true))).FileName);
         }
 
         [Fact]

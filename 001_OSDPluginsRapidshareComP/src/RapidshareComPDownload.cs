@@ -56,7 +56,7 @@ namespace OSD.Plugins.RapidshareComP
             statusText = "Připojuji se...";
             OnStatusChanged(new DownloadStatusChangedEventArgs(status, statusText));
 
-            if (!Util.RegexMatch("(http://)?(www\\.)?rapidshare\\.com/files/\\d+/(?<filename>.+)(.html)?", url, out rgroups))
+            if (!Util.RegexMatch("(http://)?(www\\.)?rapidshare\\.com/files/\\d+/(?<filename>.+?)(\\.html)?$", url, out rgroups))
             {
                 status = DownloadStatus.Failed;
                 statusText = "Připojení se nezdařilo.";
@@ -64,10 +64,9 @@ namespace OSD.Plugins.RapidshareComP
                 return;
             }
 
-            string savePath = Path.Combine(Parrent.Settings.getString("osd/settings/destination_path", @"c:\"), rgroups["filename"].Value);
-
             try
             {
+                string savePath = Path.Combine(Parrent.Settings.getString("osd/settings/destination_path", @"c:\"), Path.GetFileName(rgroups["filename"].Value));
                 wd.Clear();
                 Cookie cookie = new Cookie("user", user, "/", ".rapidshare.com");
                 cookie.Expires = DateTime.Now.AddYears(1);

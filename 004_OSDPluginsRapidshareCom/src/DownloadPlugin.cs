@@ -226,7 +226,7 @@ namespace OSD.Plugins.RapidshareCom {
         return;
       }
       else if (!Util.RegexMatch(
-        "(?i)action=\"(?<url>http://[^.]+.rapidshare.com/files/\\d+/\\d+/(?<filename>[^\"]+)(.html)?)\" method=\"post\">",
+        "(?i)action=\"(?<url>http://[^.]+.rapidshare.com/files/\\d+/\\d+/(?<filename>[^\"]+?)(\\.html)?)\" method=\"post\">",
         response,
         out m)) {
         status = DownloadStatus.Failed;
@@ -285,6 +285,7 @@ namespace OSD.Plugins.RapidshareCom {
           // ShowDialog runs on the download thread and blocks it until the user closes the form.
           fCaptcha.ShowDialog();
           code = fCaptcha.Code;
+          fCaptcha.Dispose();
 
           TimeSpan ts = (DateTime.Now - start);
 

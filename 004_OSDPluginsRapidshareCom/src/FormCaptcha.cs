@@ -29,6 +29,7 @@ namespace OSD.Plugins.RapidshareCom {
 
       Controls.AddRange(new Control[] { picture, textCode, buttonOK });
       AcceptButton = buttonOK;
+      Disposed += delegate { image.Dispose(); };
     }
 
     /// <summary>

@@ -53,7 +53,7 @@ namespace OSD.Program
 
     public void Clear()
     {
-      list.Clear();
+      while (Count > 0) Remove(0);
     }
 
     #endregion
@@ -240,12 +240,12 @@ namespace OSD.Program
     #region > XML
 
     /// <summary>
-    /// Replaces the in-memory queue with the saved one. Entries cleared here are neither disposed
-    /// nor detached from this collection's events.
+    /// Replaces the in-memory queue with the saved one. Entries cleared here are detached and
+    /// disposed as in Remove.
     /// </summary>
     public void LoadList()
     {
-      list.Clear();
+      Clear();
       XmlNodeList nodeList = settings.getNodes("osd/files/file");
       foreach (XmlNode item in nodeList)
       {
