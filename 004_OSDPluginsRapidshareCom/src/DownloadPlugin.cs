@@ -250,7 +250,7 @@ namespace OSD.Plugins.RapidshareCom {
         return;
       }
       // Falls back to the root of drive C: when the destination setting is absent.
-      string saveFile = System.IO.Path.Combine(((Plugin)Parrent).Settings.getString("osd/settings/destination_path", "c:\\"), fileName);
+      string saveFile = System.IO.Path.Combine(Parrent.Settings.getString("osd/settings/destination_path", "c:\\"), fileName);
 
       // captcha processing
       if (Util.RegexMatch(

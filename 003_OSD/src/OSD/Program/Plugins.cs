@@ -121,7 +121,7 @@ namespace OSD.Program
             {
                 if (!File.Exists(filename))
                 {
-                    return ((DownloadPlugin)(null));
+                    return null;
                 }
                 String s;
                 // The type name comes from the file name alone. For example,
@@ -155,7 +155,7 @@ namespace OSD.Program
             catch
             {
             }
-            return ((DownloadPlugin)(null));
+            return null;
         }
 		/// <summary>
 		/// Returns all the available Plugins
