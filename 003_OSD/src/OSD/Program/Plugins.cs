@@ -123,28 +123,28 @@ namespace OSD.Program
                 {
                     return null;
                 }
-                String s;
+                String className;
                 // The type name comes from the file name alone. For example,
                 // "plugins\Foo.DownloadPlugin.dll" gives the stem "Foo.DownloadPlugin" and the
                 // type "OSD.Plugins.Foo.DownloadPlugin". Either separator is accepted.
                 if (filename.LastIndexOf("\\") > -1)
-                    s = filename.Substring(filename.LastIndexOf("\\") + 1);
+                    className = filename.Substring(filename.LastIndexOf("\\") + 1);
                 else if (filename.LastIndexOf("/") > -1)
-                    s = filename.Substring(filename.LastIndexOf("/") + 1);
+                    className = filename.Substring(filename.LastIndexOf("/") + 1);
                 else
-                    s = filename;
+                    className = filename;
                 // This check is case-sensitive, so a file ending in ".DLL" keeps its extension and
                 // then fails the ".DownloadPlugin" test below.
-                if (s.EndsWith(".dll"))
-                    s = s.Substring(0, s.Length - 4);
-                if (!s.EndsWith(".DownloadPlugin"))
+                if (className.EndsWith(".dll"))
+                    className = className.Substring(0, className.Length - 4);
+                if (!className.EndsWith(".DownloadPlugin"))
                     return null;
                 Type type = null;
                 // The file is loaded into the process only after its name has passed the checks
                 // above, so any other DLL in the folder is never loaded.
-                Assembly loadfrom = Assembly.LoadFrom(filename);
-                if (loadfrom != null)
-                    type = loadfrom.GetType("OSD.Plugins." + s);
+                Assembly assembly = Assembly.LoadFrom(filename);
+                if (assembly != null)
+                    type = assembly.GetType("OSD.Plugins." + className);
                 if (type != null)
                 {
                         // The plugin type must have a public constructor that takes the Settings
@@ -165,11 +165,11 @@ namespace OSD.Program
         {
             // The path is relative to the current working directory. GetFiles throws if the folder
             // does not exist.
-            String[] s = Directory.GetFiles(PLUGIN_PATH, "*.dll");
+            String[] files = Directory.GetFiles(PLUGIN_PATH, "*.dll");
             var list = new List<DownloadPlugin>();
-            foreach (String s1 in s)
+            foreach (String file in files)
             {
-                DownloadPlugin dp = GetPlugin(s1);
+                DownloadPlugin dp = GetPlugin(file);
                 if (dp != null)
                 {
                     list.Add(dp);
